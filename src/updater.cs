@@ -10,6 +10,7 @@ namespace updater
     class Updater
     {
         private static readonly HttpClient client = new HttpClient();
+        private static readonly string rawUrl = Environment.GetEnvironmentVariable("UPDATER_RAW_URL") ?? "https://raw.githubusercontent.com";
 
         static async Task Main()
         {
@@ -50,7 +51,7 @@ namespace updater
         {
             try
             {
-                string url = $"https://raw.githubusercontent.com/{owner}/{repo}/{branch}/{filePath}";
+                string url = $"{rawUrl}/{owner}/{repo}/{branch}/{filePath}";
                 byte[] fileBytes = await client.GetByteArrayAsync(url);
                 return ComputeMD5(fileBytes);
             }
@@ -65,7 +66,7 @@ namespace updater
         {
             try
             {
-                string url = $"https://raw.githubusercontent.com/{owner}/{repo}/{branch}/{filePath}";
+                string url = $"{rawUrl}/{owner}/{repo}/{branch}/{filePath}";
                 byte[] fileBytes = await client.GetByteArrayAsync(url);
                 File.WriteAllBytes(filePath, fileBytes);
                 Console.WriteLine($"{filePath} {(remoteHash ? "установлен" : "обновлён")}.");
