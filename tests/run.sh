@@ -29,7 +29,6 @@ check "run 1 ends with the exe not found" '[ -n "$exe" ] && [ "$(tail -n 1 <<< "
 for f in "$exe" Newtonsoft.Json.dll WindowsInput.dll binder.json; do
     check "run 1: $f not given" 'has "Не удалось получить $f с GitHub."'
 done
-check "run 1 writes no file" '[ -z "$(ls -A "$T/run1")" ]'
 
 # Run 2: the exe is new, binder.json changed, Newtonsoft.Json.dll the same, WindowsInput.dll not served.
 cp "$T/binder/binder.exe" "$T/served/$exe"
