@@ -30,7 +30,7 @@ namespace updater
                     Console.WriteLine($"{(localHash == null ? "Установка" : "Обновление")} {file}...");
                     await DownloadFileFromGitHub(repoOwner, repoName, branch, file, localHash == null);
                 }
-                else
+                else if (remoteHash != null)
                 {
                     Console.WriteLine($"{file} — актуален.");
                 }
@@ -55,7 +55,7 @@ namespace updater
                 byte[] fileBytes = await client.GetByteArrayAsync(url);
                 return ComputeMD5(fileBytes);
             }
-            catch (HttpRequestException)
+            catch (Exception ex) when (ex is HttpRequestException || ex is TaskCanceledException)
             {
                 Console.WriteLine($"Не удалось получить {filePath} с GitHub.");
                 return null;
@@ -71,7 +71,7 @@ namespace updater
                 File.WriteAllBytes(filePath, fileBytes);
                 Console.WriteLine($"{filePath} {(remoteHash ? "установлен" : "обновлён")}.");
             }
-            catch (HttpRequestException ex)
+            catch (Exception ex) when (ex is HttpRequestException || ex is TaskCanceledException || ex is IOException || ex is UnauthorizedAccessException)
             {
                 Console.WriteLine($"Ошибка загрузки {filePath}: {ex.Message}");
             }

@@ -45,6 +45,11 @@ check "run 2 keeps the current dll" 'has "Newtonsoft.Json.dll — актуале
 check "run 2 keeps a dll not served" 'has "Не удалось получить WindowsInput.dll с GitHub." && [ "$(cat "$T/run2/WindowsInput.dll")" = own ]'
 check "run 2 starts the exe in its folder" 'has "Запуск $exe..." && has "Заглушка запущена в $(cd "$T/run2" && pwd -P)"'
 
+# Run 3: binder.json can't be written, as a folder stands in its place.
+mkdir -p "$T/run3/binder.json"
+out=$(cd "$T/run3" && mono "$T/updater/updater.exe" 2>&1)
+check "run 3 reports the failed write and starts the exe" 'grep -q "^Ошибка загрузки binder.json: " <<< "$out" && has "Заглушка запущена в $(cd "$T/run3" && pwd -P)"'
+
 [ $failed = 0 ] || echo "$out"
 echo "$passed passed, $failed failed"
 [ $failed = 0 ]
