@@ -62,14 +62,14 @@ namespace updater
             }
         }
 
-        private static async Task DownloadFileFromGitHub(string owner, string repo, string branch, string filePath, bool remoteHash)
+        private static async Task DownloadFileFromGitHub(string owner, string repo, string branch, string filePath, bool isNewInstall)
         {
             try
             {
                 string url = $"{rawUrl}/{owner}/{repo}/{branch}/{filePath}";
                 byte[] fileBytes = await client.GetByteArrayAsync(url);
                 File.WriteAllBytes(filePath, fileBytes);
-                Console.WriteLine($"{filePath} {(remoteHash ? "установлен" : "обновлён")}.");
+                Console.WriteLine($"{filePath} {(isNewInstall ? "установлен" : "обновлён")}.");
             }
             catch (Exception ex) when (ex is HttpRequestException || ex is TaskCanceledException || ex is IOException || ex is UnauthorizedAccessException)
             {
